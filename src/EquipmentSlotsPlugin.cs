@@ -29,7 +29,7 @@ namespace ZaldeLio
     public class EquipmentSlotsPlugin : BaseUnityPlugin
     {
         /// <summary>
-        /// The GUID is also the Harmony instance id, so UnpatchSelf in OnDestroy removes only the
+        /// The GUID is also the Harmony instance id, so UnpatchAll(ModGUID) in OnDestroy removes only the
         /// patches made here.
         /// </summary>
         public const string ModGUID = "com.dorvovik.equipmentslots";
@@ -76,6 +76,16 @@ namespace ZaldeLio
         /// exclusive upper bound.
         /// </summary>
         public const int ToplamOzelSlot = 14;
+
+        /// <summary>
+        /// Slot indexes by name, as SlotAdlari, EkipmanSlotuMu, the hotkeys and the panel use them.
+        /// </summary>
+        public enum OzelSlot
+        {
+            Baslik = 0, Gogus = 1, Bel = 2, SolEl = 3, Elbise = 4,
+            Iksir1 = 5, Iksir2 = 6, Iksir3 = 7, Yiyecek1 = 8, Yiyecek2 = 9, Yiyecek3 = 10,
+            SagEl = 11, Canta = 12, Mancinik = 13
+        }
         
         /// <summary>
         /// A single shared light object, created on first need and after that only switched on or
@@ -250,7 +260,7 @@ namespace ZaldeLio
 
         private void OnDestroy()
         {
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(ModGUID);
         }
 
         /// <summary>
