@@ -733,7 +733,8 @@ namespace ZaldeLio
             }
 
             /// <summary>
-            /// After a successful equip of anything but a backpack, moves the item into the slot
+            /// After a successful equip of anything but a backpack or the circlet (the prefix places
+            /// that one, and Harmony runs this postfix even when the prefix skips the equip), moves the item into the slot
             /// from EkipmanIcinSlotBul. The previous occupant goes back to the item's old cell if
             /// that is an empty normal cell (row below 12, column below 8), else to the first free
             /// normal cell. Example: equipping a chest piece from (3, 1) while (1, 20) holds
@@ -741,7 +742,7 @@ namespace ZaldeLio
             /// </summary>
             private static void Postfix(Humanoid __instance, ItemDrop.ItemData item, bool __result)
             {
-                if (!__result || !ModAktif.Value || CantaMi(item)) return;
+                if (!__result || !ModAktif.Value || CantaMi(item) || DvergerCircletMi(item)) return;
 
                 Player player = __instance as Player;
                 if (player == null || (Player.m_localPlayer != null && player != Player.m_localPlayer)) return;
