@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 using ZaldeLio;
@@ -56,6 +57,26 @@ namespace EquipmentSlots.Tests
             Gui.Show();
             Assert.Equal((40, 22), (Gui.m_playerGrid.m_elements.Count, Inv.GetHeight()));
             Assert.Null(Gui.m_playerGrid.GetElement(0, -1, 8));
+        }
+
+        [Fact]
+        public void EnvanterYenile_MovesGapRowItemsToFreeCells_AndFiresTheChangeEvent()
+        {
+            int olay = 0;
+            Action dinle = () => olay++;
+            HarmonyLib.AccessTools.Field(typeof(Inventory), "m_onChanged").SetValue(Inv, dinle);
+            ItemDrop.ItemData tas = Ekle(Esya("$stone", Type.Material));
+            tas.m_gridPos = new Vector2i(2, 15);
+            ItemDrop.ItemData kask = Ekle(Esya("$helmet", Type.Helmet), 0);
+
+            olay = 0;
+            EquipmentSlotsPlugin.EnvanterYenile(Inv);
+            Assert.Equal((new Vector2i(0, 0), Slot(0), 1), (tas.m_gridPos, kask.m_gridPos, olay));
+
+            tas.m_gridPos = new Vector2i(2, 15);
+            for (int i = 0; i < 32; i++) Ekle(Esya("$wood", Type.Material));
+            EquipmentSlotsPlugin.EnvanterYenile(Inv);
+            Assert.Equal(new Vector2i(2, 15), tas.m_gridPos);
         }
     }
 }
