@@ -734,8 +734,8 @@ namespace ZaldeLio
 
             /// <summary>
             /// After a successful equip of anything but a backpack or the circlet (the prefix places
-            /// that one, and Harmony runs this postfix even when the prefix skips the equip), moves the item into the slot
-            /// from EkipmanIcinSlotBul. The previous occupant goes back to the item's old cell if
+            /// that one, and Harmony runs this postfix even when the prefix skips the equip), moves
+            /// the item into the slot from EkipmanIcinSlotBul. The previous occupant goes back to the item's old cell if
             /// that is an empty normal cell (row below 12, column below 8), else to the first free
             /// normal cell. Example: equipping a chest piece from (3, 1) while (1, 20) holds
             /// another chest piece puts the old one at (3, 1).
