@@ -586,10 +586,10 @@ namespace ZaldeLio
                 case ItemDrop.ItemData.ItemType.Utility:
                 {
                     Player p = Player.m_localPlayer;
-                    // Example: with a utility item already in slot 4 and slot 11 empty, a second
-                    // utility item goes to 11. With both full it returns 4, and the equip postfix
-                    // swaps out slot 4's occupant.
-                    if (p != null && SlotEsyasiGetir(p.GetInventory(), 4) != null && SlotEsyasiGetir(p.GetInventory(), 11) == null)
+                    // Example: with another utility item already in slot 4 and slot 11 empty, a
+                    // second utility item goes to 11; the item in slot 4 itself stays there. With
+                    // both full it returns 4, and the equip postfix swaps out slot 4's occupant.
+                    if (p != null && SlotEsyasiGetir(p.GetInventory(), 4) is ItemDrop.ItemData slot4Esya && slot4Esya != item && SlotEsyasiGetir(p.GetInventory(), 11) == null)
                         return 11;
                     return 4;
                 }

@@ -34,6 +34,8 @@ namespace EquipmentSlots.Tests
         {
             ItemDrop.ItemData kask = Ekle(Esya("$helmet", Type.Helmet));
             Oyuncu.EquipItem(kask);
+            ItemDrop.ItemData kemer = Ekle(Esya("$belt", Type.Utility));
+            Oyuncu.EquipItem(kemer);
             ItemDrop.ItemData iksir = Ekle(Iksir(3), 5);
             ItemDrop.ItemData tas = Ekle(Esya("$stone", Type.Material));
 
@@ -43,6 +45,7 @@ namespace EquipmentSlots.Tests
 
             mezar.Interact(Oyuncu, false, false);
             Assert.Equal((Slot(0), true, Slot(5)), (kask.m_gridPos, kask.m_equipped, iksir.m_gridPos));
+            Assert.Equal((Slot(4), true), (kemer.m_gridPos, kemer.m_equipped));
             Assert.True(tas.m_gridPos.y < 4);
             Assert.False(kask.m_customData.ContainsKey("Dorvovik_OzelSlot"));
             Kare(16f);
