@@ -294,6 +294,8 @@ namespace ZaldeLio
                 }
             }
 
+            // With the mod switched off, a lit circlet light goes out; it comes back when it is on.
+            if (!ModAktif.Value && _circletIsikObj != null) _circletIsikObj.SetActive(false);
             if (!ModAktif.Value || CorePlugin.HerhangiPencereAcikMi()) return;
 
             Player player = Player.m_localPlayer;
