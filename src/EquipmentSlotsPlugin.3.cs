@@ -425,14 +425,14 @@ namespace ZaldeLio
         }
 
         /// <summary>
-        /// Puts items back where they were after any inventory load. A saved slot tag always wins;
-        /// otherwise an item stranded in rows 12 to 19 goes to the first free normal cell, and
-        /// stays put if there is none. Height is set last, after all positions are final, so every
-        /// item is inside it.
+        /// Puts items back where they were after the player's inventory load within Player.Load;
+        /// chest and grave loads are left alone. A saved slot tag always wins; otherwise an item
+        /// stranded in rows 12 to 19 goes to the first free normal cell, and stays put if there is
+        /// none. Height is set last, after all positions are final, so every item is inside it.
         /// </summary>
         private static void YuklemeSonrasiGeriYukle(Inventory inv)
         {
-            if (inv == null) return;
+            if (inv == null || !_playerYukleniyor) return;
             var allItems = inv.GetAllItems();
             int maxRow = 3;
 

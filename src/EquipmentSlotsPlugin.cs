@@ -652,14 +652,15 @@ namespace ZaldeLio
         }
 
         /// <summary>
-        /// Runs after every Inventory.Load. Tagged items go straight back to their slot, and
+        /// Runs after the player's Inventory.Load, which comes within Player.Load; the loads of
+        /// chests and graves are left alone. Tagged items go straight back to their slot, and
         /// untagged items in gap rows 12–19 move to the first empty normal cell. The height is then
         /// set to one past the highest occupied row up to 21, with 4 as the minimum, so any filled
         /// slot on row 21 gives 22.
         /// </summary>
         private static void YuklemeSonrasiGeriYukle(Inventory inv)
         {
-            if (inv == null) return;
+            if (inv == null || !_playerYukleniyor) return;
             List<ItemDrop.ItemData> items = inv.GetAllItems();
             int enYuksekY = 3;
             for (int i = 0; i < items.Count; i++)

@@ -27,6 +27,17 @@ namespace EquipmentSlots.Tests
             Assert.Equal((Slot(6), 4), (Adli("$item_mead_hp").m_gridPos, Adli("$item_mead_hp").m_stack));
             Assert.True(Adli("$stray").m_gridPos.y < 4);
             Assert.Equal(21, Inv.GetHeight());
+
+            // A chest keeps its cells and height, even for an item still tagged from a slot.
+            Inventory sandik = new Inventory("Chest", 5, 2);
+            ItemDrop.ItemData etiketli = Esya("$sword", Type.Material);
+            etiketli.m_customData["Dorvovik_KayitliSlot"] = "0";
+            sandik.AddItem(etiketli);
+            pkg = new ZPackage();
+            sandik.Save(pkg);
+            pkg.SetPos(0);
+            sandik.Load(pkg);
+            Assert.Equal((new Vector2i(0, 0), 2), (sandik.GetAllItems().Single().m_gridPos, sandik.GetHeight()));
         }
 
         [Fact]
