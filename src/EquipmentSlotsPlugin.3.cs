@@ -354,11 +354,11 @@ namespace ZaldeLio
 
                 // Kemer slotu doluysa ve Broş/Takı slotu bossa Utility esyasi Broş/Takı slotuna gider.
                 case ItemDrop.ItemData.ItemType.Utility:
-                    // A Utility item goes to the brooch/trinket slot only when the belt slot is
-                    // full and slot 11 is empty. The local player's inventory is checked even when
-                    // the item belongs to someone else.
+                    // A Utility item goes to the brooch/trinket slot only when the belt slot holds
+                    // another item and slot 11 is empty. The local player's inventory is checked
+                    // even when the item belongs to someone else.
                     Player player = Player.m_localPlayer;
-                    if (player != null && SlotEsyasiGetir(player.GetInventory(), 4) != null && SlotEsyasiGetir(player.GetInventory(), 11) == null)
+                    if (player != null && SlotEsyasiGetir(player.GetInventory(), 4) is ItemDrop.ItemData slot4Esya && slot4Esya != item && SlotEsyasiGetir(player.GetInventory(), 11) == null)
                         return 11;
                     return 4;
 
