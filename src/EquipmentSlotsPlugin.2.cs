@@ -745,7 +745,7 @@ namespace ZaldeLio
                     }
                     else
                     {
-                        int oncekiSlot = KoordinattanSlotBul(kaynakPos);
+                        int oncekiSlot = KoordinattanSlotBul(svlotEsya.m_gridPos);
                         if (oncekiSlot != -1 && EkipmanSlotuMu(oncekiSlot) && svlotEsya.m_equipped)
                         {
                             player.UnequipItem(svlotEsya, false);
@@ -905,11 +905,12 @@ namespace ZaldeLio
                         Vector2i hedefPos = SlotKoordinati(hedefSlot);
                         ItemDrop.ItemData eskiEsya = SlotEsyasiGetir(inv, hedefSlot);
                         // A different item already in the target cell is moved to the first free
-                        // bag cell when one exists, before the new item takes the cell.
+                        // bag cell, or to the new item's old cell when the bag is full, before the
+                        // new item takes the cell.
                         if (eskiEsya != null && eskiEsya != simdiki)
                         {
                             Vector2i bosYer = BosCantaSlotuBul(inv);
-                            if (bosYer.x != -1) eskiEsya.m_gridPos = bosYer;
+                            eskiEsya.m_gridPos = bosYer.x != -1 ? bosYer : simdiki.m_gridPos;
                         }
                         simdiki.m_gridPos = hedefPos;
                         degistiMi = true;
