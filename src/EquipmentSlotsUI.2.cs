@@ -29,6 +29,8 @@ namespace ZaldeLio
         /// null, and the helpers below then return null or do nothing.
         /// </summary>
         private static readonly System.Reflection.FieldInfo _fiDragItem = AccessTools.Field(typeof(InventoryGui), "m_dragItem");
+        private static readonly System.Reflection.FieldInfo _fiDragInventory = AccessTools.Field(typeof(InventoryGui), "m_dragInventory");
+        private static readonly System.Reflection.FieldInfo _fiDragAmount = AccessTools.Field(typeof(InventoryGui), "m_dragAmount");
         private static readonly System.Reflection.MethodInfo _miSetupDragItem = AccessTools.Method(typeof(InventoryGui), "SetupDragItem");
 
         private class SlotKutuUI
@@ -559,11 +561,15 @@ namespace ZaldeLio
 
                 Inventory inv = p.GetInventory();
                 if (inv == null) return;
+                // Only the held amount goes, from the inventory it was taken from, which may be an
+                // open chest.
+                Inventory kaynak = _fiDragInventory?.GetValue(gui) as Inventory ?? inv;
+                int miktar = _fiDragAmount != null ? (int)_fiDragAmount.GetValue(gui) : dragItem.m_stack;
 
                 // Unequip before removing, so the player is not left wearing an item that has
                 // already been taken out of the inventory.
                 if (dragItem.m_equipped) p.UnequipItem(dragItem, false);
-                inv.RemoveItem(dragItem);
+                kaynak.RemoveItem(dragItem, miktar);
                 // Calling SetupDragItem with null and 0 clears the item held on the cursor.
                 EquipmentSlotsUI.EldekiEsyaAyarla(gui, null, null, 0);
                 EquipmentSlotsPlugin.EnvanterYenile(inv);
@@ -621,6 +627,10 @@ namespace ZaldeLio
 
                     if (eldekiEsya != null)
                     {
+                        // A click on the slot the held item was taken from puts it back. An item
+                        // held from an open chest is taken out of that chest.
+                        if (hedefSlotEsyasi == eldekiEsya) hedefSlotEsyasi = null;
+                        Inventory kaynak = _fiDragInventory?.GetValue(gui) as Inventory ?? envanter;
                         if (!EquipmentSlotsPlugin.EsyaSlotaUygunMu(eldekiEsya, SlotIndeks)) return;
 
                         // Stack only onto an item with the same shared name that is below its max
@@ -635,17 +645,18 @@ namespace ZaldeLio
                             // cleared, so no zero-count item stays held.
                             if (eldekiEsya.m_stack <= 0)
                             {
-                                envanter.RemoveItem(eldekiEsya);
+                                kaynak.RemoveItem(eldekiEsya);
                                 EquipmentSlotsUI.EldekiEsyaAyarla(gui, null, null, 0);
                             }
                         }
                         else
                         {
                             // Swap: the held item takes this slot's coordinate, and whatever was
-                            // in the slot moves to the held item's old coordinate and becomes the
-                            // new dragged item.
+                            // in the slot moves to the held item's old coordinate, in the inventory
+                            // the held item came from, and becomes the new dragged item.
                             Vector2i tempKoordinat = eldekiEsya.m_gridPos;
                             eldekiEsya.m_gridPos = EquipmentSlotsPlugin.SlotKoordinati(SlotIndeks);
+                            if (kaynak != envanter) { kaynak.RemoveItem(eldekiEsya); envanter.AddItem(eldekiEsya.m_stack, eldekiEsya, true); }
 
                             if (EquipmentSlotsPlugin.EkipmanSlotuMu(SlotIndeks))
                             {
@@ -656,7 +667,8 @@ namespace ZaldeLio
                             {
                                 if (EquipmentSlotsPlugin.EkipmanSlotuMu(SlotIndeks)) p.UnequipItem(hedefSlotEsyasi, false);
                                 hedefSlotEsyasi.m_gridPos = tempKoordinat;
-                                EquipmentSlotsUI.EldekiEsyaAyarla(gui, hedefSlotEsyasi, envanter, hedefSlotEsyasi.m_stack);
+                                if (kaynak != envanter) { envanter.RemoveItem(hedefSlotEsyasi); kaynak.AddItem(hedefSlotEsyasi.m_stack, hedefSlotEsyasi, true); }
+                                EquipmentSlotsUI.EldekiEsyaAyarla(gui, hedefSlotEsyasi, kaynak, hedefSlotEsyasi.m_stack);
                             }
                             else
                             {

@@ -87,6 +87,8 @@ namespace ZaldeLio
 
         // InventoryGui'nin private drag alanları (sürüklenen eşya / orijinal inventory) erişebilsin diye
         private static readonly FieldInfo _fiDragItem = AccessTools.Field(typeof(InventoryGui), "m_dragItem");
+        private static readonly FieldInfo _fiDragInventory = AccessTools.Field(typeof(InventoryGui), "m_dragInventory");
+        private static readonly FieldInfo _fiDragAmount = AccessTools.Field(typeof(InventoryGui), "m_dragAmount");
         /// <summary>
         /// Both handles are resolved once, when the class initialises. If a name is not found the
         /// handle is null, and the drag helpers below then read null and write nothing.
@@ -328,6 +330,10 @@ namespace ZaldeLio
 
                 Inventory inv = player.GetInventory();
                 if (inv == null) return;
+                // Only the held amount goes, from the inventory it was taken from, which may be an
+                // open chest.
+                Inventory kaynak = _fiDragInventory?.GetValue(gui) as Inventory ?? inv;
+                int miktar = _fiDragAmount != null ? (int)_fiDragAmount.GetValue(gui) : silinecek.m_stack;
 
                 // The item is unequipped before removal, so its equip state is cleared while it is
                 // still in the inventory.
@@ -335,7 +341,7 @@ namespace ZaldeLio
                 {
                     player.UnequipItem(silinecek, false);
                 }
-                inv.RemoveItem(silinecek);
+                kaynak.RemoveItem(silinecek, miktar);
 
                 // Clears the cursor after removal, then refreshes the inventory and the panel so
                 // the deleted item disappears from both.
@@ -833,6 +839,10 @@ namespace ZaldeLio
 
                 if (elimizdeki != null)
                 {
+                    // A click on the slot the held item was taken from puts it back. An item held
+                    // from an open chest is taken out of that chest.
+                    if (slottakiEsya == elimizdeki) slottakiEsya = null;
+                    Inventory kaynak = _fiDragInventory?.GetValue(gui) as Inventory ?? inv;
                     // If the plugin rejects the held item for this slot, everything stays
                     // unchanged and no refresh happens.
                     if (!EquipmentSlotsPlugin.EsyaSlotaUygunMu(elimizdeki, SlotIndeks)) return;
@@ -851,7 +861,7 @@ namespace ZaldeLio
                         elimizdeki.m_stack -= ekleme;
                         if (elimizdeki.m_stack <= 0)
                         {
-                            inv.RemoveItem(elimizdeki);
+                            kaynak.RemoveItem(elimizdeki);
                             EldekiEsyaAyarla(gui, null, null, 0);
                         }
                     }
@@ -863,6 +873,7 @@ namespace ZaldeLio
                         // it. The held item then moves to this slot's coordinate, and in an
                         // equipment slot it is equipped.
                         elimizdeki.m_gridPos = EquipmentSlotsPlugin.SlotKoordinati(SlotIndeks);
+                        if (kaynak != inv) { kaynak.RemoveItem(elimizdeki); inv.AddItem(elimizdeki.m_stack, elimizdeki, true); }
 
                         if (EquipmentSlotsPlugin.EkipmanSlotuMu(SlotIndeks))
                         {
@@ -874,12 +885,13 @@ namespace ZaldeLio
                             if (EquipmentSlotsPlugin.EkipmanSlotuMu(SlotIndeks))
                             {
                                 // The displaced item is unequipped, takes the held item's former
-                                // grid position, and becomes the new held item with its whole
-                                // stack.
+                                // grid position in the inventory it came from, and becomes the new
+                                // held item with its whole stack.
                                 player.UnequipItem(slottakiEsya, false);
                             }
                             slottakiEsya.m_gridPos = envanterPozisyonu;
-                            EldekiEsyaAyarla(gui, slottakiEsya, inv, slottakiEsya.m_stack);
+                            if (kaynak != inv) { inv.RemoveItem(slottakiEsya); kaynak.AddItem(slottakiEsya.m_stack, slottakiEsya, true); }
+                            EldekiEsyaAyarla(gui, slottakiEsya, kaynak, slottakiEsya.m_stack);
                         }
                         else
                         {

@@ -107,6 +107,16 @@ public class Inventory
         return true;
     }
 
+    /// <summary>Takes the amount from the stack; the item goes when none is left.</summary>
+    public bool RemoveItem(ItemDrop.ItemData item, int amount)
+    {
+        if (!m_inventory.Contains(item)) return false;
+        item.m_stack -= amount;
+        if (item.m_stack <= 0) m_inventory.Remove(item);
+        Changed();
+        return true;
+    }
+
     /// <summary>Takes one from the stack; the item goes when none is left.</summary>
     public void RemoveOneItem(ItemDrop.ItemData item)
     {

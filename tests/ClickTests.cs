@@ -29,6 +29,16 @@ namespace EquipmentSlots.Tests
             Assert.Equal((Slot(0), true), (yeni.m_gridPos, yeni.m_equipped));
             Assert.Equal((kask, yeniYer, false), (Eldeki, kask.m_gridPos, kask.m_equipped));
             Assert.Equal("", Yazi(Kutu(0), "Etiket").text);
+
+            // Gear held from an open chest moves into the slot; the worn one goes to its chest cell.
+            Inventory sandik = new Inventory("Chest", 5, 2);
+            ItemDrop.ItemData sandiktaki = Esya("$helmet_c", Type.Helmet);
+            sandik.AddItem(sandiktaki);
+            Tut(sandiktaki, sandik, 1);
+            Tikla(Kutu(0), Sol);
+            Assert.Equal((Slot(0), true, true), (sandiktaki.m_gridPos, sandiktaki.m_equipped, Inv.GetAllItems().Contains(sandiktaki)));
+            Assert.Equal((yeni, new Vector2i(0, 0), false), (Eldeki, yeni.m_gridPos, yeni.m_equipped));
+            Assert.Equal(new[] { yeni }, sandik.GetAllItems());
         }
 
         [Fact]
@@ -37,6 +47,12 @@ namespace EquipmentSlots.Tests
             ItemDrop.ItemData slottaki = Ekle(Iksir(7), 5);
             ItemDrop.ItemData el = Ekle(Iksir(5));
             Gui.Show();
+
+            // A stack picked up from its slot goes back there on a click.
+            Tikla(Kutu(5), Sol);
+            Tikla(Kutu(5), Sol);
+            Assert.Equal((Slot(5), 7), (slottaki.m_gridPos, slottaki.m_stack));
+            Assert.Null(Eldeki);
 
             Eldeki = el;
             Tikla(Kutu(5), Sol);
@@ -47,6 +63,15 @@ namespace EquipmentSlots.Tests
             Assert.Equal(10, slottaki.m_stack);
             Assert.Null(Eldeki);
             Assert.DoesNotContain(el, Inv.GetAllItems());
+
+            Inventory sandik = new Inventory("Chest", 5, 2);
+            ItemDrop.ItemData sandiktaki = Iksir(3);
+            sandik.AddItem(sandiktaki);
+            slottaki.m_stack = 5;
+            Tut(sandiktaki, sandik, 3);
+            Tikla(Kutu(5), Sol);
+            Assert.Equal(8, slottaki.m_stack);
+            Assert.Empty(sandik.GetAllItems());
 
             ItemDrop.ItemData yemek = Ekle(Yemek(2));
             Vector2i yer = yemek.m_gridPos;

@@ -84,7 +84,11 @@ namespace EquipmentSlots.Tests
         protected ItemDrop.ItemData Eldeki
         {
             get => (ItemDrop.ItemData)AccessTools.Field(typeof(InventoryGui), "m_dragItem").GetValue(Gui);
-            set => AccessTools.Method(typeof(InventoryGui), "SetupDragItem").Invoke(Gui, new object[] { value, Inv, value?.m_stack ?? 0 });
+            set => Tut(value, Inv, value?.m_stack ?? 0);
         }
+
+        /// <summary>Holds the amount of the item on the cursor, taken from the given inventory.</summary>
+        protected void Tut(ItemDrop.ItemData item, Inventory kaynak, int miktar) =>
+            AccessTools.Method(typeof(InventoryGui), "SetupDragItem").Invoke(Gui, new object[] { item, kaynak, miktar });
     }
 }

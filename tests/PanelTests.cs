@@ -67,6 +67,18 @@ namespace EquipmentSlots.Tests
             Assert.Empty(Inv.GetAllItems());
             Assert.Equal("Eşya silindi: $helmet", MessageHud.m_shown.Last());
             Assert.Equal(EquipmentSlotsPlugin.SlotAdlari[0], Yazi(Kutu(0), "Etiket").text);
+
+            // Only the held part goes: an item from an open chest, or part of a stack.
+            Inventory sandik = new Inventory("Chest", 5, 2);
+            ItemDrop.ItemData sandiktaki = Iksir(2);
+            sandik.AddItem(sandiktaki);
+            Tut(sandiktaki, sandik, 2);
+            Tikla(cop, PointerEventData.InputButton.Left);
+            Assert.Empty(sandik.GetAllItems());
+            ItemDrop.ItemData iksir = Ekle(Iksir(5));
+            Tut(iksir, Inv, 2);
+            Tikla(cop, PointerEventData.InputButton.Left);
+            Assert.Equal((3, iksir), (iksir.m_stack, Inv.GetAllItems().Single()));
         }
 
         [Fact]
