@@ -82,9 +82,9 @@ namespace ZaldeLio
         /// </summary>
         public enum OzelSlot
         {
-            Baslik = 0, Gogus = 1, Bel = 2, SolEl = 3, Elbise = 4,
+            Baslik = 0, Gogus = 1, Bacak = 2, Pelerin = 3, Kemer = 4,
             Iksir1 = 5, Iksir2 = 6, Iksir3 = 7, Yiyecek1 = 8, Yiyecek2 = 9, Yiyecek3 = 10,
-            SagEl = 11, Canta = 12, Mancinik = 13
+            Bros = 11, Ok = 12, Fener = 13
         }
         
         /// <summary>

@@ -248,15 +248,15 @@ namespace ZaldeLio
             // Ekipman: üç sıra, her sırada en fazla üç slot
             _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Baslik] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Baslik, new Vector2(solBaslangic + 0 * slotArali, -36f), slotBoyut, false);
             _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Gogus] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Gogus, new Vector2(solBaslangic + 1 * slotArali, -36f), slotBoyut, false);
-            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Bel] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Bel, new Vector2(solBaslangic + 2 * slotArali, -36f), slotBoyut, false);
+            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Bacak] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Bacak, new Vector2(solBaslangic + 2 * slotArali, -36f), slotBoyut, false);
 
-            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.SolEl] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.SolEl, new Vector2(solBaslangic + 0 * slotArali, -110f), slotBoyut, false);
-            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Elbise] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Elbise, new Vector2(solBaslangic + 1 * slotArali, -110f), slotBoyut, false);
-            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.SagEl] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.SagEl, new Vector2(solBaslangic + 2 * slotArali, -110f), slotBoyut, false);
+            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Pelerin] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Pelerin, new Vector2(solBaslangic + 0 * slotArali, -110f), slotBoyut, false);
+            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Kemer] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Kemer, new Vector2(solBaslangic + 1 * slotArali, -110f), slotBoyut, false);
+            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Bros] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Bros, new Vector2(solBaslangic + 2 * slotArali, -110f), slotBoyut, false);
 
             // The bottom equipment row leaves column 0 empty and fills only columns 1 and 2.
-            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Canta] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Canta, new Vector2(solBaslangic + 1 * slotArali, -184f), slotBoyut, false);
-            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Mancinik] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Mancinik, new Vector2(solBaslangic + 2 * slotArali, -184f), slotBoyut, false);
+            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Ok] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Ok, new Vector2(solBaslangic + 1 * slotArali, -184f), slotBoyut, false);
+            _slotKutulari[(int)EquipmentSlotsPlugin.OzelSlot.Fener] = SlotKutusuOlustur(_yanPanelRect, (int)EquipmentSlotsPlugin.OzelSlot.Fener, new Vector2(solBaslangic + 2 * slotArali, -184f), slotBoyut, false);
 
             // İksir / Yiyecek: 2 sıra (3 iksir + 3 yiyecek)
             for (int i = 0; i < 3; i++)
@@ -800,7 +800,7 @@ namespace ZaldeLio
 
                 if (eventData.button == PointerEventData.InputButton.Right)
                 {
-                    // Sağ tık: ekipmanı çıkar, çanta/mancınığı envantere taşı, diğerlerini kullan
+                    // Sağ tık: ekipmanı çıkar, oku/feneri envantere taşı, diğerlerini kullan
                     if (slottakiEsya == null) return;
 
                     // Equipment slots unequip the item, passing true through to UnequipItem.
@@ -808,8 +808,8 @@ namespace ZaldeLio
                     {
                         player.UnequipItem(slottakiEsya, true);
                     }
-                    else if (SlotIndeks == (int)EquipmentSlotsPlugin.OzelSlot.Canta ||
-                             SlotIndeks == (int)EquipmentSlotsPlugin.OzelSlot.Mancinik)
+                    else if (SlotIndeks == (int)EquipmentSlotsPlugin.OzelSlot.Ok ||
+                             SlotIndeks == (int)EquipmentSlotsPlugin.OzelSlot.Fener)
                     {
                         // Boş bir normal envanter slotuna taşı
                         Vector2i bos;
