@@ -309,12 +309,12 @@ namespace ZaldeLio
             // The else-if chain uses at most one hotkey per frame, and if two keys go down
             // together the one earlier in the chain wins. The keys map to slots 5–7 for potions
             // and 8–10 for food.
-            if (TusBasildi(Iksir1Tus.Value)) OzelSlotKullan(player, 5);
-            else if (TusBasildi(Iksir2Tus.Value)) OzelSlotKullan(player, 6);
-            else if (TusBasildi(Iksir3Tus.Value)) OzelSlotKullan(player, 7);
-            else if (TusBasildi(Yiyecek1Tus.Value)) OzelSlotKullan(player, 8);
-            else if (TusBasildi(Yiyecek2Tus.Value)) OzelSlotKullan(player, 9);
-            else if (TusBasildi(Yiyecek3Tus.Value)) OzelSlotKullan(player, 10);
+            if (TusBasildi(Iksir1Tus.Value)) OzelSlotKullan(player, (int)OzelSlot.Iksir1);
+            else if (TusBasildi(Iksir2Tus.Value)) OzelSlotKullan(player, (int)OzelSlot.Iksir2);
+            else if (TusBasildi(Iksir3Tus.Value)) OzelSlotKullan(player, (int)OzelSlot.Iksir3);
+            else if (TusBasildi(Yiyecek1Tus.Value)) OzelSlotKullan(player, (int)OzelSlot.Yiyecek1);
+            else if (TusBasildi(Yiyecek2Tus.Value)) OzelSlotKullan(player, (int)OzelSlot.Yiyecek2);
+            else if (TusBasildi(Yiyecek3Tus.Value)) OzelSlotKullan(player, (int)OzelSlot.Yiyecek3);
         }
 
         private static bool TusBasildi(KeyCode tus)
@@ -354,7 +354,7 @@ namespace ZaldeLio
         /// </summary>
         public static bool EkipmanSlotuMu(int slotIndeks)
         {
-            return (slotIndeks >= 0 && slotIndeks <= 4) || slotIndeks == 11 || slotIndeks == 12;
+            return (slotIndeks >= (int)OzelSlot.Baslik && slotIndeks <= (int)OzelSlot.Kemer) || slotIndeks == (int)OzelSlot.Bros || slotIndeks == (int)OzelSlot.Ok;
         }
 
         /// <summary>
@@ -477,7 +477,7 @@ namespace ZaldeLio
                 int expectedSlot = EkipmanIcinSlotBul(item);
                 // Ammo (slot 12) is left out of this pass, so equipped ammo with no tag stays in
                 // the normal grid.
-                if (expectedSlot >= 0 && EkipmanSlotuMu(expectedSlot) && expectedSlot != 12)
+                if (expectedSlot >= 0 && EkipmanSlotuMu(expectedSlot) && expectedSlot != (int)OzelSlot.Ok)
                 {
                     if (SlotEsyasiGetir(inv, expectedSlot) == null)
                     {
@@ -532,18 +532,18 @@ namespace ZaldeLio
             // index outside 0–13 gives false.
             if (item == null || item.m_shared == null || CantaMi(item)) return false;
             var t = item.m_shared.m_itemType;
-            switch (slotIndeks)
+            switch ((OzelSlot)slotIndeks)
             {
-                case 0:  return t == ItemDrop.ItemData.ItemType.Helmet && !DvergerCircletMi(item);
-                case 13: return DvergerCircletMi(item);
-                case 1:  return t == ItemDrop.ItemData.ItemType.Chest;
-                case 2:  return t == ItemDrop.ItemData.ItemType.Legs;
-                case 3:  return t == ItemDrop.ItemData.ItemType.Shoulder;
-                case 4:  return t == ItemDrop.ItemData.ItemType.Utility;
-                case 5: case 6: case 7: return IksirMi(item);
-                case 8: case 9: case 10: return YiyecekMi(item);
-                case 11: return BrosVeyaTakiMi(item);
-                case 12: return t == ItemDrop.ItemData.ItemType.Ammo;
+                case OzelSlot.Baslik: return t == ItemDrop.ItemData.ItemType.Helmet && !DvergerCircletMi(item);
+                case OzelSlot.Fener: return DvergerCircletMi(item);
+                case OzelSlot.Gogus: return t == ItemDrop.ItemData.ItemType.Chest;
+                case OzelSlot.Bacak: return t == ItemDrop.ItemData.ItemType.Legs;
+                case OzelSlot.Pelerin: return t == ItemDrop.ItemData.ItemType.Shoulder;
+                case OzelSlot.Kemer: return t == ItemDrop.ItemData.ItemType.Utility;
+                case OzelSlot.Iksir1: case OzelSlot.Iksir2: case OzelSlot.Iksir3: return IksirMi(item);
+                case OzelSlot.Yiyecek1: case OzelSlot.Yiyecek2: case OzelSlot.Yiyecek3: return YiyecekMi(item);
+                case OzelSlot.Bros: return BrosVeyaTakiMi(item);
+                case OzelSlot.Ok: return t == ItemDrop.ItemData.ItemType.Ammo;
                 default: return false;
             }
         }
@@ -577,27 +577,27 @@ namespace ZaldeLio
         {
             if (item == null || item.m_shared == null || CantaMi(item)) return -1;
             string typeName = item.m_shared.m_itemType.ToString().ToLowerInvariant();
-            if (typeName.Contains("trinket") || typeName.Contains("ring") || typeName.Contains("amulet")) return 11;
+            if (typeName.Contains("trinket") || typeName.Contains("ring") || typeName.Contains("amulet")) return (int)OzelSlot.Bros;
             switch (item.m_shared.m_itemType)
             {
                 case ItemDrop.ItemData.ItemType.Helmet:
-                    return DvergerCircletMi(item) ? CircletSlot : 0;
-                case ItemDrop.ItemData.ItemType.Chest: return 1;
-                case ItemDrop.ItemData.ItemType.Legs: return 2;
-                case ItemDrop.ItemData.ItemType.Shoulder: return 3;
+                    return DvergerCircletMi(item) ? CircletSlot : (int)OzelSlot.Baslik;
+                case ItemDrop.ItemData.ItemType.Chest: return (int)OzelSlot.Gogus;
+                case ItemDrop.ItemData.ItemType.Legs: return (int)OzelSlot.Bacak;
+                case ItemDrop.ItemData.ItemType.Shoulder: return (int)OzelSlot.Pelerin;
                 case ItemDrop.ItemData.ItemType.Utility:
                 {
                     Player p = Player.m_localPlayer;
                     // Example: with another utility item already in slot 4 and slot 11 empty, a
                     // second utility item goes to 11; the item in slot 4 itself stays there. With
                     // both full it returns 4, and the equip postfix swaps out slot 4's occupant.
-                    if (p != null && SlotEsyasiGetir(p.GetInventory(), 4) is ItemDrop.ItemData slot4Esya && slot4Esya != item && SlotEsyasiGetir(p.GetInventory(), 11) == null)
-                        return 11;
-                    return 4;
+                    if (p != null && SlotEsyasiGetir(p.GetInventory(), (int)OzelSlot.Kemer) is ItemDrop.ItemData slot4Esya && slot4Esya != item && SlotEsyasiGetir(p.GetInventory(), (int)OzelSlot.Bros) == null)
+                        return (int)OzelSlot.Bros;
+                    return (int)OzelSlot.Kemer;
                 }
-                case ItemDrop.ItemData.ItemType.Ammo: return 12;
+                case ItemDrop.ItemData.ItemType.Ammo: return (int)OzelSlot.Ok;
             }
-            if (BrosVeyaTakiMi(item)) return 11;
+            if (BrosVeyaTakiMi(item)) return (int)OzelSlot.Bros;
             return -1;
         }
 
@@ -1044,7 +1044,7 @@ namespace ZaldeLio
                 if (!ModAktif.Value || item == null || item.m_shared == null || Player.m_localPlayer == null) return true;
                 if (__instance != Player.m_localPlayer.GetInventory() || item.m_shared.m_itemType != ItemDrop.ItemData.ItemType.Ammo) return true;
 
-                ItemDrop.ItemData mevcut = SlotEsyasiGetir(__instance, 12);
+                ItemDrop.ItemData mevcut = SlotEsyasiGetir(__instance, (int)OzelSlot.Ok);
                 if (mevcut == null || mevcut == item || mevcut.m_shared.m_name != item.m_shared.m_name ||
                     mevcut.m_quality != item.m_quality || mevcut.m_variant != item.m_variant) return true;
 

@@ -58,7 +58,7 @@ namespace ZaldeLio
         /// Side panel boxes indexed by OzelSlot value. Entries stay null for any index the panel
         /// never creates, and SlotlariYenile skips those.
         /// </summary>
-        private static SlotKutuUI[] _slotKutulari = new SlotKutuUI[14];
+        private static SlotKutuUI[] _slotKutulari = new SlotKutuUI[EquipmentSlotsPlugin.ToplamOzelSlot];
 
         private static GameObject _miniHudObj;
         /// <summary>
