@@ -249,7 +249,7 @@ namespace ZaldeLio
             SlotEtiketleriniGuncelle(inv);
             // The field is looked up by name; if it is not found or holds null, the
             // null-conditional calls turn this into a no-op.
-            System.Action onChanged = AccessTools.Field(typeof(Inventory), "m_onChanged")?.GetValue(inv) as System.Action;
+            Action onChanged = AccessTools.Field(typeof(Inventory), "m_onChanged")?.GetValue(inv) as Action;
             onChanged?.Invoke();
 
             if (InventoryGui.IsVisible() && InventoryGui.instance != null)
@@ -375,7 +375,7 @@ namespace ZaldeLio
             return null;
         }
 
-        // Dvereger Circlèt tespiti
+        // Dverger Circlet tespiti
         public static bool DvergerCircletMi(ItemDrop.ItemData item)
         {
             if (item == null) return false;
@@ -384,7 +384,7 @@ namespace ZaldeLio
             return item.m_shared != null && item.m_shared.m_name == "$item_helmet_dverger";
         }
 
-        // Slot 13'teki Circlèt varsa gözlere ışık veren sürekli dinamik ışık
+        // Slot 13'teki Circlet varsa gözlere ışık veren sürekli dinamik ışık
         private static void CircletIsigiGuncelle(Player p)
         {
             ItemDrop.ItemData circletItem = SlotEsyasiGetir(p.GetInventory(), CircletSlot);
@@ -459,7 +459,7 @@ namespace ZaldeLio
                 item.m_gridPos = SlotKoordinati(slot);
                 degisti = true;
 
-                // Ekipman slotu ise otomatik giydır
+                // Ekipman slotu ise otomatik giydir
                 if (EkipmanSlotuMu(slot))
                 {
                     // _playerYukleniyor is false here, so the equip postfix finds the item already
@@ -611,10 +611,10 @@ namespace ZaldeLio
         {
             int normalAlanEn = 4;
             if (inv == null) return normalAlanEn;
-            List<ItemDrop.ItemData> safe = inv.GetAllItems();
-            for (int i = 0; i < safe.Count; i++)
+            List<ItemDrop.ItemData> items = inv.GetAllItems();
+            for (int i = 0; i < items.Count; i++)
             {
-                ItemDrop.ItemData item = safe[i];
+                ItemDrop.ItemData item = items[i];
                 if (item == null) continue;
                 // The bound only rises as items are seen, so the result is the highest such row +
                 // 1 whatever the item order.

@@ -343,7 +343,7 @@ namespace ZaldeLio
 
             Text miktarTxt = KutuYaziOlustur(kutuObj.transform, "Miktar", new Vector2(0f, 0f), new Vector2(1f, 0.48f), new Vector2(-3f, 2f), miniHudMu ? 11 : 12, TextAnchor.LowerRight, Color.white);
             Text etiketTxt = KutuYaziOlustur(kutuObj.transform, "Etiket", new Vector2(0f, 0f), new Vector2(1f, 1f), Vector2.zero, 11, TextAnchor.MiddleCenter, new Color(0.96f, 0.88f, 0.7f, 0.82f));
-            Text tusTxt = KutuYaziOlustur(kutuObj.transform, "SolAltTus", new Vector2(0f, 0f), new Vector2(0.6f, 0.48f), new Vector2(3f, 2f), miniHudMu ? 11 : 11, TextAnchor.LowerLeft, new Color(1f, 0.88f, 0.45f, 0.98f));
+            Text tusTxt = KutuYaziOlustur(kutuObj.transform, "SolAltTus", new Vector2(0f, 0f), new Vector2(0.6f, 0.48f), new Vector2(3f, 2f), 11, TextAnchor.LowerLeft, new Color(1f, 0.88f, 0.45f, 0.98f));
             tusTxt.fontStyle = FontStyle.Bold;
 
             // Only side-panel boxes react to clicks; mini HUD boxes are display-only.

@@ -506,7 +506,7 @@ namespace ZaldeLio
             Text etiketTxt = KutuYaziOlustur(kutuObj.transform, "Etiket", new Vector2(0f, 0f), new Vector2(1f, 1f), Vector2.zero, 11, TextAnchor.MiddleCenter, new Color(0.96f, 0.88f, 0.7f, 0.82f));
 
             // Sol Alt Yerleşik Tuş Etiketi (Üst üste binmeyen ayrı ve temiz konum)
-            Text solAltTusTxt = KutuYaziOlustur(kutuObj.transform, "SolAltTus", new Vector2(0f, 0f), new Vector2(0.6f, 0.48f), new Vector2(3f, 2f), miniHudMu ? 11 : 11, TextAnchor.LowerLeft, new Color(1f, 0.88f, 0.45f, 0.98f));
+            Text solAltTusTxt = KutuYaziOlustur(kutuObj.transform, "SolAltTus", new Vector2(0f, 0f), new Vector2(0.6f, 0.48f), new Vector2(3f, 2f), 11, TextAnchor.LowerLeft, new Color(1f, 0.88f, 0.45f, 0.98f));
             solAltTusTxt.fontStyle = FontStyle.Bold;
 
             if (!miniHudMu)
@@ -763,8 +763,7 @@ namespace ZaldeLio
         private static ItemDrop.ItemData EldekiEsyaGetir(InventoryGui gui)
         {
             if (gui == null || _fiDragItem == null) return null;
-            object val = _fiDragItem.GetValue(gui);
-            return val as ItemDrop.ItemData;
+            return _fiDragItem.GetValue(gui) as ItemDrop.ItemData;
         }
 
         /// <summary>
