@@ -128,7 +128,7 @@ namespace ZaldeLio
         /// with GetValue, and a field that was not found gives null for its entry through the ?.
         /// operator.
         /// </summary>
-        private static readonly FieldInfo FieldMigo = AccessTools.Field(typeof(Humanoid), "m_helmetItem");
+        private static readonly FieldInfo FieldHelmet = AccessTools.Field(typeof(Humanoid), "m_helmetItem");
         private static readonly FieldInfo FieldChest = AccessTools.Field(typeof(Humanoid), "m_chestItem");
         private static readonly FieldInfo FieldLegs = AccessTools.Field(typeof(Humanoid), "m_legItem");
         private static readonly FieldInfo FieldShoulder = AccessTools.Field(typeof(Humanoid), "m_shoulderItem");
@@ -718,18 +718,18 @@ namespace ZaldeLio
             if (kaynakPos == hedefPos) return true;
 
             // Hedef slotta bir eşya var mı?
-            ItemDrop.ItemData svlotEsya = SlotEsyasiGetir(inv, hedefSlot);
-            if (svlotEsya != null)
+            ItemDrop.ItemData slotEsya = SlotEsyasiGetir(inv, hedefSlot);
+            if (slotEsya != null)
             {
                 // Yığılabilir iksir/yiyecek mi?
-                if (svlotEsya.m_shared.m_name == item.m_shared.m_name && svlotEsya.m_quality == item.m_quality && svlotEsya.m_variant == item.m_variant && svlotEsya.m_stack < svlotEsya.m_shared.m_maxStackSize)
+                if (slotEsya.m_shared.m_name == item.m_shared.m_name && slotEsya.m_quality == item.m_quality && slotEsya.m_variant == item.m_variant && slotEsya.m_stack < slotEsya.m_shared.m_maxStackSize)
                 {
                     // Moves as much as fits: max 10, cell holding 7 and item holding 5 moves 3,
                     // leaving 10 in the cell and 2 in the item. A remainder stays where the item
                     // was, and the method returns without placing it.
-                    int bosKalan = svlotEsya.m_shared.m_maxStackSize - svlotEsya.m_stack;
+                    int bosKalan = slotEsya.m_shared.m_maxStackSize - slotEsya.m_stack;
                     int tasinacak = Mathf.Min(bosKalan, item.m_stack);
-                    svlotEsya.m_stack += tasinacak;
+                    slotEsya.m_stack += tasinacak;
                     item.m_stack -= tasinacak;
                     if (item.m_stack <= 0) inv.RemoveItem(item);
                     EnvanterYenile(inv);
@@ -741,17 +741,17 @@ namespace ZaldeLio
                     if (OzelSlotMu(kaynakPos))
                     {
                         // Kaynak de özel slot, hedefteki ile pozisyon değiştir
-                        svlotEsya.m_gridPos = kaynakPos;
+                        slotEsya.m_gridPos = kaynakPos;
                     }
                     else
                     {
-                        int oncekiSlot = KoordinattanSlotBul(svlotEsya.m_gridPos);
-                        if (oncekiSlot != -1 && EkipmanSlotuMu(oncekiSlot) && svlotEsya.m_equipped)
+                        int oncekiSlot = KoordinattanSlotBul(slotEsya.m_gridPos);
+                        if (oncekiSlot != -1 && EkipmanSlotuMu(oncekiSlot) && slotEsya.m_equipped)
                         {
-                            player.UnequipItem(svlotEsya, false);
+                            player.UnequipItem(slotEsya, false);
                         }
                         // The occupant takes the bag cell the item came from.
-                        svlotEsya.m_gridPos = kaynakPos;
+                        slotEsya.m_gridPos = kaynakPos;
                     }
                 }
             }
@@ -802,16 +802,16 @@ namespace ZaldeLio
                 }
             }
 
-            ItemDrop.ItemData svlotEsya = inv.GetItemAt(hedefCantaPos.x, hedefCantaPos.y);
-            if (svlotEsya != null)
+            ItemDrop.ItemData slotEsya = inv.GetItemAt(hedefCantaPos.x, hedefCantaPos.y);
+            if (slotEsya != null)
             {
                 // If the bag occupant fits the source cell, EsyayiOzelSlotaTasi puts it into the
                 // cell and moves the cell item onto the occupant's bag cell, which is a swap.
                 // Otherwise another free bag cell is used, and the call fails quietly if there is
                 // none.
-                if (EsyaSlotaUygunMu(svlotEsya, kaynakSlot))
+                if (EsyaSlotaUygunMu(slotEsya, kaynakSlot))
                 {
-                    return EsyayiOzelSlotaTasi(player, svlotEsya, kaynakSlot);
+                    return EsyayiOzelSlotaTasi(player, slotEsya, kaynakSlot);
                 }
                 hedefCantaPos = BosCantaSlotuBul(inv);
                 if (hedefCantaPos.x == -1) return false;
@@ -874,7 +874,7 @@ namespace ZaldeLio
             // whatever its type, ammo to 19.
             ItemDrop.ItemData[] simdikiler = new ItemDrop.ItemData[]
             {
-                FieldMigo?.GetValue(player) as ItemDrop.ItemData,
+                FieldHelmet?.GetValue(player) as ItemDrop.ItemData,
                 FieldShoulder?.GetValue(player) as ItemDrop.ItemData,
                 FieldChest?.GetValue(player) as ItemDrop.ItemData,
                 FieldLegs?.GetValue(player) as ItemDrop.ItemData,

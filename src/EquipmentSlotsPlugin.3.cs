@@ -453,8 +453,8 @@ namespace ZaldeLio
                 }
                 else
                 {
-                    int klasik_mi = KoordinattanSlotIndeksi(item.m_gridPos);
-                    if (klasik_mi < 0 && item.m_gridPos.y >= 12 && item.m_gridPos.y < OzelSatirY)
+                    int mevcutSlot = KoordinattanSlotIndeksi(item.m_gridPos);
+                    if (mevcutSlot < 0 && item.m_gridPos.y >= 12 && item.m_gridPos.y < OzelSatirY)
                     {
                         Vector2i bos;
                         if (BosNormalSlotBul(inv, out bos))
